@@ -1,0 +1,16 @@
+using Nest;
+using Microsoft.EntityFrameworkCore;
+using GALREVAN.Calendar.Business;
+using GALREVAN.Calendar.Entities;
+
+namespace GALREVAN.IndexedBaseCalendar.Business;
+
+/// <summary>
+/// Internal, so only code in this assembly can use this service.
+/// </summary>
+internal class EsCalendarService
+{
+    public EsCalendarService()
+    {
+    }
+}
