@@ -207,7 +207,7 @@ namespace GALREVAN.IndexedBaseCalendar.Business
                 });
                 // Should clauses alone inside a bool query require at least one of them to match.
                 // That is what gives the either-start-or-end behaviour.
-                nest.BaseQuery shoulds = new nest.BoolQuery
+                nest.QueryBase shoulds = new nest.BoolQuery
                 {
                     Should = (System.Collections.Generic.IEnumerable<nest.QueryContainer>)should
                 };
@@ -231,7 +231,7 @@ namespace GALREVAN.IndexedBaseCalendar.Business
                     LessThanOrEqualTo = queryModel.EndTime.Value
 
                 });
-                nest.BaseQuery shoulds = new nest.BoolQuery
+                nest.QueryBase shoulds = new nest.BoolQuery
                 {
                     Should = (System.Collections.Generic.IEnumerable<nest.QueryContainer>)should
                 };

@@ -1,7 +1,7 @@
 using Nest;
 using Microsoft.EntityFrameworkCore;
-using GALREVAN.Calendar.Business;
-using GALREVAN.Calendar.Entities;
+using GALREVAN.BaseCalendar.Business;
+using GALREVAN.BaseCalendar.Entities;
 
 namespace GALREVAN.IndexedBaseCalendar.Business;
 

@@ -1,0 +1,79 @@
+using GALREVAN.BaseCalendar.Entities;
+using GALREVAN.BaseService.DB;
+using GALREVAN.Framework.Cache;
+using GALREVAN.IndexedBaseCalendar.Business;
+using Hangfire;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+
+namespace Backend.Tests;
+
+/// <summary>
+/// The host's part, as the larger back end plays it: configuration, logging, a SQLite database,
+/// Hangfire with in-memory storage and a server, and the module's registrations.
+/// </summary>
+public sealed class HostFixture : IAsyncLifetime
+{
+    private readonly string _database = Path.Combine(Path.GetTempPath(), $"calendar-{Guid.NewGuid()}.db");
+    private IHost _host;
+
+    public IConfiguration Configuration { get; private set; }
+
+    public async Task InitializeAsync()
+    {
+        var builder = Host.CreateApplicationBuilder();
+        builder.Services.AddDbContext<CalendarDbContext>(o => o.UseSqlite($"Data Source={_database}"));
+        builder.Services.AddSingleton<ICacheService, CacheService>();
+        builder.Services.AddHangfire(c => c.UseInMemoryStorage());
+        builder.Services.AddHangfireServer();
+        builder.Services.RegisterIndexedCalendarComponents(builder.Configuration);
+        Configuration = builder.Configuration;
+        _host = builder.Build();
+        await _host.StartAsync();
+        using var scope = Scope();
+        await scope.ServiceProvider.GetRequiredService<CalendarDbContext>().Database.EnsureCreatedAsync();
+    }
+
+    public async Task DisposeAsync()
+    {
+        await _host.StopAsync();
+        _host.Dispose();
+        File.Delete(_database);
+    }
+
+    public IServiceScope Scope() => _host.Services.CreateScope();
+
+    public T Get<T>(IServiceScope scope) => scope.ServiceProvider.GetRequiredService<T>();
+
+    /// <summary>A new application; with search, it gets an index of its own.</summary>
+    public Guid NewApplication(bool withSearch)
+    {
+        var applicationId = Guid.NewGuid();
+        if (withSearch)
+        {
+            Configuration[$"ElasticSearch:Applications:{applicationId}:IndexName"] = $"Calendar-{applicationId}";
+        }
+        return applicationId;
+    }
+
+    public async Task SaveAsync(params CalendarEvent[] events)
+    {
+        using var scope = Scope();
+        var db = Get<CalendarDbContext>(scope);
+        db.CalendarEvents.AddRange(events);
+        await db.SaveChangesAsync();
+    }
+
+    public static CalendarEvent Event(Guid applicationId, string title, DateTime start, int hours = 1) => new()
+    {
+        Id = Guid.NewGuid(), ApplicationId = applicationId, Title = title, StartTime = start,
+        EndTime = start.AddHours(hours), IsActive = true
+    };
+}
+
+[CollectionDefinition(nameof(HostFixture))]
+public class HostCollection : ICollectionFixture<HostFixture>
+{
+}
