@@ -2,6 +2,7 @@ using GALREVAN.BaseCalendar.Entities;
 using GALREVAN.BaseService.DB;
 using GALREVAN.Framework.Cache;
 using GALREVAN.IndexedBaseCalendar.Business;
+using ElasticsearchStandIn;
 using Hangfire;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -12,18 +13,26 @@ namespace Backend.Tests;
 
 /// <summary>
 /// The host's part, as the larger back end plays it: configuration, logging, a SQLite database,
-/// Hangfire with in-memory storage and a server, and the module's registrations.
+/// Hangfire with in-memory storage and a server, and the module's registrations; the
+/// Elasticsearch stand-in on a free loopback port.
 /// </summary>
 public sealed class HostFixture : IAsyncLifetime
 {
     private readonly string _database = Path.Combine(Path.GetTempPath(), $"calendar-{Guid.NewGuid()}.db");
     private IHost _host;
+    private StandIn _standIn;
 
     public IConfiguration Configuration { get; private set; }
 
     public async Task InitializeAsync()
     {
+        var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        port.Start();
+        var url = $"http://127.0.0.1:{((System.Net.IPEndPoint)port.LocalEndpoint).Port}";
+        port.Stop();
+        _standIn = new StandIn(url);
         var builder = Host.CreateApplicationBuilder();
+        builder.Configuration["ElasticSearch:Url"] = url;
         builder.Services.AddDbContext<CalendarDbContext>(o => o.UseSqlite($"Data Source={_database}"));
         builder.Services.AddSingleton<ICacheService, CacheService>();
         builder.Services.AddHangfire(c => c.UseInMemoryStorage());
@@ -40,6 +49,7 @@ public sealed class HostFixture : IAsyncLifetime
     {
         await _host.StopAsync();
         _host.Dispose();
+        _standIn.Dispose();
         File.Delete(_database);
     }
 
@@ -64,6 +74,18 @@ public sealed class HostFixture : IAsyncLifetime
         var db = Get<CalendarDbContext>(scope);
         db.CalendarEvents.AddRange(events);
         await db.SaveChangesAsync();
+    }
+
+    public static async Task Eventually(Func<Task<bool>> condition)
+    {
+        // Until the first job has run, the application's index may not exist, and a search fails.
+        for (var i = 0; i < 100; i++)
+        {
+            try { if (await condition()) return; }
+            catch (InvalidOperationException) { }
+            await Task.Delay(100);
+        }
+        Assert.True(await condition());
     }
 
     public static CalendarEvent Event(Guid applicationId, string title, DateTime start, int hours = 1) => new()

@@ -111,12 +111,12 @@ namespace GALREVAN.IndexedBaseCalendar.Business
             if (query.ListTextSearch != null && query.ListTextSearch.Any())
             {
 
-                res &= _esQueryHelper.BuildListTextSearchQuery(query.ListTextSearch, textSearchFields, double.Parse(nest.MinimumShouldMatch.Percentage(95).ToString()));
+                res &= _esQueryHelper.BuildListTextSearchQuery(query.ListTextSearch, textSearchFields, 95);
             }
 
             if (!string.IsNullOrWhiteSpace(query.FullTextSearch))
             {
-                res &= _esQueryHelper.BuildFullTextSearchQuery(query.FullTextSearch, textSearchFields, double.Parse(nest.MinimumShouldMatch.Percentage(95).ToString()));
+                res &= _esQueryHelper.BuildFullTextSearchQuery(query.FullTextSearch, textSearchFields, 95);
             }
 
             return res;
@@ -164,7 +164,7 @@ namespace GALREVAN.IndexedBaseCalendar.Business
             {
                 filter &= new nest.TermQuery
                 {
-                    Field = nest.Infer.Field<SearchDocumentResponseModel>(x => x.AdditionProperties.Suffix("AttendeeId").Suffix("keyword")),
+                    Field = nest.Infer.Field<SearchDocumentResponseModel>(x => x.AdditionProperties.Suffix("AttendeesList").Suffix("keyword")),
                     Value = queryModel.AttendeeId.Value
                 };
             }
@@ -176,14 +176,14 @@ namespace GALREVAN.IndexedBaseCalendar.Business
             {
                 filter &= new nest.TermQuery
                 {
-                    Field = nest.Infer.Field<SearchDocumentResponseModel>(x => x.AdditionProperties.Suffix("ownerId").Suffix("keyword")),
+                    Field = nest.Infer.Field<SearchDocumentResponseModel>(x => x.AdditionProperties.Suffix("OwnerId").Suffix("keyword")),
                     Value = queryModel.OwnerId.Value
                 };
             }
 
             if (queryModel.OwnerIds != null && queryModel.OwnerIds.Any())
             {
-                filter &= _esQueryHelper.BuildListSearchQuery(queryModel.OwnerIds, x => x.AdditionProperties.Suffix("ownerId").Suffix("keyword"));
+                filter &= _esQueryHelper.BuildListSearchQuery(queryModel.OwnerIds, x => x.AdditionProperties.Suffix("OwnerId").Suffix("keyword"));
             }
 
 
@@ -195,13 +195,13 @@ namespace GALREVAN.IndexedBaseCalendar.Business
                 var should = new List<nest.QueryContainer>();
                 should.Add(new nest.DateRangeQuery
                 {
-                    Field = nest.Infer.Field<SearchDocumentResponseModel>(x => x.AdditionProperties.Suffix("startTime")),
+                    Field = nest.Infer.Field<SearchDocumentResponseModel>(x => x.AdditionProperties.Suffix("StartTime")),
                     GreaterThanOrEqualTo = queryModel.StartTime.Value
 
                 });
                 should.Add(new nest.DateRangeQuery
                 {
-                    Field = nest.Infer.Field<SearchDocumentResponseModel>(x => x.AdditionProperties.Suffix("endTime")),
+                    Field = nest.Infer.Field<SearchDocumentResponseModel>(x => x.AdditionProperties.Suffix("EndTime")),
                     GreaterThanOrEqualTo = queryModel.StartTime.Value
 
                 });
@@ -221,13 +221,13 @@ namespace GALREVAN.IndexedBaseCalendar.Business
                 var should = new List<nest.QueryContainer>();
                 should.Add(new nest.DateRangeQuery
                 {
-                    Field = nest.Infer.Field<SearchDocumentResponseModel>(x => x.AdditionProperties.Suffix("startTime")),
+                    Field = nest.Infer.Field<SearchDocumentResponseModel>(x => x.AdditionProperties.Suffix("StartTime")),
                     LessThanOrEqualTo = queryModel.EndTime.Value
 
                 });
                 should.Add(new nest.DateRangeQuery
                 {
-                    Field = nest.Infer.Field<SearchDocumentResponseModel>(x => x.AdditionProperties.Suffix("endTime")),
+                    Field = nest.Infer.Field<SearchDocumentResponseModel>(x => x.AdditionProperties.Suffix("EndTime")),
                     LessThanOrEqualTo = queryModel.EndTime.Value
 
                 });
@@ -254,7 +254,7 @@ namespace GALREVAN.IndexedBaseCalendar.Business
             {
                 filter &= new nest.MatchQuery
                 {
-                    Field = nest.Infer.Field<SearchDocumentResponseModel>(x => x.AdditionProperties.Suffix("location")),
+                    Field = nest.Infer.Field<SearchDocumentResponseModel>(x => x.AdditionProperties.Suffix("Location")),
                     Query = queryModel.Location
                 };
             }
@@ -264,7 +264,7 @@ namespace GALREVAN.IndexedBaseCalendar.Business
             {
                 filter &= new nest.MatchQuery
                 {
-                    Field = nest.Infer.Field<SearchDocumentResponseModel>(x => x.AdditionProperties.Suffix("additionProperties")),
+                    Field = nest.Infer.Field<SearchDocumentResponseModel>(x => x.AdditionProperties.Suffix("Attendees")),
                     Query = queryModel.Attendees
                 };
             }
