@@ -1,8 +1,10 @@
+using System.Net;
+using System.Net.Sockets;
+using ElasticsearchStandIn;
 using GALREVAN.BaseCalendar.Entities;
 using GALREVAN.BaseService.DB;
 using GALREVAN.Framework.Cache;
 using GALREVAN.IndexedBaseCalendar.Business;
-using ElasticsearchStandIn;
 using Hangfire;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -12,12 +14,12 @@ using Microsoft.Extensions.Hosting;
 namespace Backend.Tests;
 
 /// <summary>
-/// The host's part, as the larger back end plays it: configuration, logging, a SQLite database,
-/// Hangfire with in-memory storage and a server, and the module's registrations; the
-/// Elasticsearch stand-in on a free loopback port.
+/// The host's part: configuration, logging, SQLite, Hangfire with in-memory storage and a server,
+/// the module's registrations, and the Elasticsearch stand-in on a free loopback port.
 /// </summary>
 public sealed class HostFixture : IAsyncLifetime
 {
+    public static readonly DateTime Monday = new(2026, 3, 2, 9, 0, 0);
     private readonly string _database = Path.Combine(Path.GetTempPath(), $"calendar-{Guid.NewGuid()}.db");
     private IHost _host;
     private StandIn _standIn;
@@ -26,9 +28,9 @@ public sealed class HostFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        var port = new TcpListener(IPAddress.Loopback, 0);
         port.Start();
-        var url = $"http://127.0.0.1:{((System.Net.IPEndPoint)port.LocalEndpoint).Port}";
+        var url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}";
         port.Stop();
         _standIn = new StandIn(url);
         var builder = Host.CreateApplicationBuilder();
@@ -42,7 +44,7 @@ public sealed class HostFixture : IAsyncLifetime
         _host = builder.Build();
         await _host.StartAsync();
         using var scope = Scope();
-        await scope.ServiceProvider.GetRequiredService<CalendarDbContext>().Database.EnsureCreatedAsync();
+        await Get<CalendarDbContext>(scope).Database.EnsureCreatedAsync();
     }
 
     public async Task DisposeAsync()
@@ -55,7 +57,7 @@ public sealed class HostFixture : IAsyncLifetime
 
     public IServiceScope Scope() => _host.Services.CreateScope();
 
-    public T Get<T>(IServiceScope scope) => scope.ServiceProvider.GetRequiredService<T>();
+    public static T Get<T>(IServiceScope scope) => scope.ServiceProvider.GetRequiredService<T>();
 
     /// <summary>A new application; with search, it gets an index of its own.</summary>
     public Guid NewApplication(bool withSearch)
@@ -96,6 +98,4 @@ public sealed class HostFixture : IAsyncLifetime
 }
 
 [CollectionDefinition(nameof(HostFixture))]
-public class HostCollection : ICollectionFixture<HostFixture>
-{
-}
+public class HostCollection : ICollectionFixture<HostFixture>;

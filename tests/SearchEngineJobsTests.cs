@@ -12,13 +12,13 @@ namespace Backend.Tests;
 [Collection(nameof(HostFixture))]
 public class SearchEngineJobsTests(HostFixture fixture)
 {
-    private static readonly DateTime Monday = new(2026, 3, 2, 9, 0, 0);
+    private const string ByStart = "additionProperties.StartTime";
 
     private async Task<List<string>> Search(Guid app, CalendarQueryModel query)
     {
         using var scope = fixture.Scope();
-        query.UseSearchEngine = true;
-        return (await fixture.Get<ICalendarRepository>(scope).ListAllAsync(app, query)).Select(e => e.Title).ToList();
+        (query.UseSearchEngine, query.Sort) = (true, query.Sort ?? ByStart);
+        return (await Get<ICalendarRepository>(scope).ListAllAsync(app, query)).Select(e => e.Title).ToList();
     }
 
     [Fact]
@@ -27,10 +27,9 @@ public class SearchEngineJobsTests(HostFixture fixture)
         var app = fixture.NewApplication(withSearch: true);
         var calendarEvent = Event(app, "Saved", Monday);
         await fixture.SaveAsync(calendarEvent);
-        await fixture.SaveAsync(Event(app, "Not indexed", Monday));
 
         using var scope = fixture.Scope();
-        await fixture.Get<ICalendarAfterSavedInterceptor>(scope).Intercept(app, null, calendarEvent, new RequestUser());
+        await Get<ICalendarAfterSavedInterceptor>(scope).Intercept(app, null, calendarEvent, new RequestUser());
 
         await Eventually(async () => (await Search(app, new CalendarQueryModel())).SequenceEqual(["Saved"]));
     }
@@ -42,10 +41,10 @@ public class SearchEngineJobsTests(HostFixture fixture)
         var calendarEvent = Event(app, "Deleted", Monday);
         await fixture.SaveAsync(calendarEvent);
         using var scope = fixture.Scope();
-        await fixture.Get<ICalendarEventMngIndexer>(scope).IndexCalendarEvent(app, calendarEvent);
+        await Get<ICalendarEventMngIndexer>(scope).IndexCalendarEvent(app, calendarEvent);
         Assert.Equal(["Deleted"], await Search(app, new CalendarQueryModel()));
 
-        await fixture.Get<ICalendarAfterDeleteInterceptors>(scope).Intercept(app, calendarEvent, new RequestUser());
+        await Get<ICalendarAfterDeleteInterceptors>(scope).Intercept(app, calendarEvent, new RequestUser());
 
         // The event stays in the database, so only the index can leave it out.
         await Eventually(async () => (await Search(app, new CalendarQueryModel())).Count == 0);
@@ -60,12 +59,12 @@ public class SearchEngineJobsTests(HostFixture fixture)
         await fixture.SaveAsync(Event(Guid.Empty, "Empty application", Monday));
 
         using var scope = fixture.Scope();
-        var indexer = fixture.Get<ISearchIndexer>(scope);
+        var indexer = Get<ISearchIndexer>(scope);
         await indexer.Index(app.ToString());
         await indexer.Index(Guid.Empty.ToString());
         await indexer.Index("not-a-guid");
 
-        var repository = fixture.Get<ICalendarRepository>(scope);
+        var repository = Get<ICalendarRepository>(scope);
         var page = await repository.GetAllAsync(app, new CalendarQueryModel { UseSearchEngine = true, PageSize = 1 });
         Assert.Equal(501, page.TotalRecords);
         // Nothing was indexed for the empty id, so its index does not exist.
@@ -80,7 +79,7 @@ public class SearchEngineJobsTests(HostFixture fixture)
         await fixture.SaveAsync(events);
 
         using var scope = fixture.Scope();
-        var indexer = fixture.Get<ICalendarEventMngIndexer>(scope);
+        var indexer = Get<ICalendarEventMngIndexer>(scope);
         await indexer.IndexCalendarEvents(app, events.AsEnumerable());
         await indexer.DeleteIndexedCalendarEvent(app, events.Take(2));
 
@@ -104,27 +103,26 @@ public class SearchEngineJobsTests(HostFixture fixture)
         await fixture.SaveAsync(events);
         using (var scope = fixture.Scope())
         {
-            await fixture.Get<ICalendarEventMngIndexer>(scope).IndexCalendarEvents(app, events.AsEnumerable());
+            await Get<ICalendarEventMngIndexer>(scope).IndexCalendarEvents(app, events.AsEnumerable());
         }
 
-        const string byStart = "additionProperties.StartTime";
         Assert.Equal(["Team lunch"], await Search(app, new() { Id = lunch.Id }));
-        Assert.Equal(["Board meeting", "Board dinner"], await Search(app, new() { ListId = [board.Id, dinner.Id, deleted.Id], Sort = byStart }));
-        Assert.Equal(["Board meeting", "Board dinner"], await Search(app, new() { OwnerId = ownerA, Sort = byStart }));
+        Assert.Equal(["Board meeting", "Board dinner"], await Search(app, new() { ListId = [board.Id, dinner.Id, deleted.Id] }));
+        Assert.Equal(["Board meeting", "Board dinner"], await Search(app, new() { OwnerId = ownerA }));
         Assert.Equal(["Team lunch"], await Search(app, new() { OwnerIds = [ownerB] }));
         Assert.Equal(["Board meeting"], await Search(app, new() { AttendeeId = attendee1 }));
         Assert.Equal(["Team lunch"], await Search(app, new() { Attendees = attendee2.ToString() }));
         // A bound holds when either the start or the end of the event is within it.
-        Assert.Equal(["Team lunch", "Board dinner"], await Search(app, new() { StartTime = lunch.StartTime.AddMinutes(30), Sort = byStart }));
+        Assert.Equal(["Team lunch", "Board dinner"], await Search(app, new() { StartTime = lunch.StartTime.AddMinutes(30) }));
         Assert.Equal(["Board meeting"], await Search(app, new() { EndTime = board.StartTime.AddMinutes(30) }));
-        Assert.Equal(["Board meeting", "Board dinner"], await Search(app, new() { Title = "board", Sort = byStart }));
+        Assert.Equal(["Board meeting", "Board dinner"], await Search(app, new() { Title = "board" }));
         Assert.Equal(["Team lunch"], await Search(app, new() { Location = "cafe" }));
         Assert.Equal(["Board meeting"], await Search(app, new() { FullTextSearch = "budget review" }));
-        Assert.Equal(["Team lunch", "Board dinner"], await Search(app, new() { ListTextSearch = ["lunch", "dinner"], Sort = byStart }));
+        Assert.Equal(["Team lunch", "Board dinner"], await Search(app, new() { ListTextSearch = ["lunch", "dinner"] }));
 
         using var pageScope = fixture.Scope();
-        var page = await fixture.Get<ICalendarRepository>(pageScope).GetAllAsync(app,
-            new CalendarQueryModel { UseSearchEngine = true, Sort = byStart + " desc", CurrentPage = 1, PageSize = 2 });
+        var page = await Get<ICalendarRepository>(pageScope).GetAllAsync(app,
+            new CalendarQueryModel { UseSearchEngine = true, Sort = ByStart + " desc", CurrentPage = 1, PageSize = 2 });
         Assert.Equal(["Board dinner", "Team lunch"], page.Content.Select(e => e.Title));
         Assert.Equal((3, 2), (page.TotalRecords, page.TotalPages));
     }

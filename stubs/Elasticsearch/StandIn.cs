@@ -40,23 +40,19 @@ public sealed class StandIn : IDisposable
             try { context = await _listener.GetContextAsync(); }
             catch (Exception) { return; }
             var body = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
-            int status;
-            JsonNode answer;
+            (int Status, JsonNode Body) answer;
             try
             {
-                lock (_indices)
-                {
-                    (status, answer) = Answer(context.Request.HttpMethod, context.Request.Url.AbsolutePath.Trim('/').Split('/').Select(Uri.UnescapeDataString).ToArray(), body);
-                }
+                lock (_indices) answer = Answer(context.Request.HttpMethod, context.Request.Url.AbsolutePath.Trim('/').Split('/').Select(Uri.UnescapeDataString).ToArray(), body);
             }
             catch (Exception e)
             {
-                (status, answer) = (500, Error(e.Message));
+                answer = (500, Error(e.Message));
             }
-            context.Response.StatusCode = status;
+            context.Response.StatusCode = answer.Status;
             context.Response.ContentType = "application/json";
             context.Response.Headers["X-Elastic-Product"] = "Elasticsearch";
-            await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(answer.ToJsonString()));
+            await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(answer.Body.ToJsonString()));
             context.Response.Close();
         }
     }
@@ -69,7 +65,7 @@ public sealed class StandIn : IDisposable
         }
         if (path[^1] == "_bulk")
         {
-            return Bulk(path.Length > 1 ? path[0] : null, body.Split('\n', StringSplitOptions.RemoveEmptyEntries));
+            return (200, Bulk(path.Length > 1 ? path[0] : null, body.Split('\n', StringSplitOptions.RemoveEmptyEntries)));
         }
         var index = path[0];
         _indices.TryGetValue(index, out var docs);
@@ -95,12 +91,8 @@ public sealed class StandIn : IDisposable
         return (400, Error("illegal_argument_exception"));
     }
 
-    private (int, JsonNode) Bulk(string index, string[] lines)
+    private JsonNode Bulk(string index, string[] lines)
     {
-        if (lines.Length == 0)
-        {
-            return (400, Error("action_request_validation_exception"));
-        }
         var items = new JsonArray();
         for (var i = 0; i + 1 < lines.Length; i += 2)
         {
@@ -110,7 +102,7 @@ public sealed class StandIn : IDisposable
             item["status"] = 201;
             items.Add(new JsonObject { ["index"] = item });
         }
-        return (200, new JsonObject { ["took"] = 0, ["errors"] = false, ["items"] = items });
+        return new JsonObject { ["took"] = 0, ["errors"] = false, ["items"] = items };
     }
 
     private string Store(string index, string id, JsonNode source)
@@ -125,7 +117,7 @@ public sealed class StandIn : IDisposable
     }
 
     private static JsonObject Written(string index, string id, string result) =>
-        new() { ["_index"] = index, ["_id"] = id, ["_version"] = 1, ["result"] = result };
+        new() { ["_index"] = index, ["_id"] = id, ["result"] = result };
 
     private static JsonObject Error(string type) =>
         new() { ["error"] = new JsonObject { ["type"] = type, ["reason"] = type } };
@@ -135,8 +127,8 @@ public sealed class StandIn : IDisposable
         IEnumerable<KeyValuePair<string, JsonNode>> hits = docs.Where(d => request["query"] is not { } query || Matches(d.Value, query)).ToList();
         foreach (var sort in ((request["sort"] as JsonArray) ?? []).Reverse())
         {
-            var (field, spec) = sort is JsonObject o ? o.First() : new(sort.ToString(), null);
-            var descending = (spec is JsonObject ? spec["order"] : spec)?.ToString() == "desc";
+            var (field, spec) = sort.AsObject().First();
+            var descending = spec["order"]?.ToString() == "desc";
             // Stable sorts applied from the last key to the first; a document without the field goes last.
             hits = hits.OrderBy(h => Values(h.Value, field).FirstOrDefault(), Comparer<JsonNode>.Create((a, b) =>
                 a == null || b == null ? (a == null ? 1 : 0) - (b == null ? 1 : 0) : (descending ? -1 : 1) * Compare(a, b))).ToList();

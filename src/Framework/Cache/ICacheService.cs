@@ -1,15 +1,11 @@
 namespace GALREVAN.Framework.Cache;
 
-/// <summary>
-/// The cache that repositories are given; the calendar repository reads nothing through it.
-/// </summary>
+/// <summary>The cache that repositories are given.</summary>
 public interface ICacheService
 {
 }
 
-/// <summary>
-/// A cache service that holds nothing, for hosts without a cache.
-/// </summary>
+/// <summary>A cache service that holds nothing, for hosts without a cache.</summary>
 public class CacheService : ICacheService
 {
 }

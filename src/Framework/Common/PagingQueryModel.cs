@@ -1,9 +1,6 @@
 namespace GALREVAN.Framework.Common;
 
-/// <summary>
-/// Paging and sorting of a query: the 1-based page, the page size, and the sort, given as
-/// comma-separated "field" or "field desc" parts.
-/// </summary>
+/// <summary>Paging and sorting: the 1-based page, the page size, and the sort.</summary>
 public class PagingQueryModel
 {
     public int CurrentPage { get; set; } = 1;

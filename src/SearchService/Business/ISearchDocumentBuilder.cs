@@ -2,9 +2,7 @@ using GALREVAN.SearchService.Entities;
 
 namespace GALREVAN.SearchService.Business;
 
-/// <summary>
-/// Starts an object's search document with what identifies it.
-/// </summary>
+/// <summary>Starts an object's search document with what identifies it.</summary>
 public interface ISearchDocumentBuilder<T>
 {
     SearchDocumentResponseModel Build(Guid applicationId, T item);

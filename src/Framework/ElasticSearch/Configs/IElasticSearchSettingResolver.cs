@@ -9,8 +9,8 @@ public interface IElasticSearchSettingResolver
 }
 
 /// <summary>
-/// Reads the settings from configuration: "ElasticSearch:Applications:{applicationId}" holds an
-/// application's IndexName, and its Url where it differs from "ElasticSearch:Url".
+/// Reads the settings from configuration: the server's "ElasticSearch:Url", and the IndexName
+/// under "ElasticSearch:Applications:{applicationId}".
 /// </summary>
 public class ElasticSearchSettingResolver : IElasticSearchSettingResolver
 {
@@ -31,7 +31,7 @@ public class ElasticSearchSettingResolver : IElasticSearchSettingResolver
 
         return new ElasticSearchSettings
         {
-            Url = section["Url"] ?? _configuration["ElasticSearch:Url"],
+            Url = _configuration["ElasticSearch:Url"],
             IndexName = section["IndexName"]
         };
     }
