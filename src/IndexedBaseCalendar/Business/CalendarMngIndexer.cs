@@ -61,7 +61,7 @@ public class CalendarMngIndexer : ICalendarEventMngIndexer, ISearchIndexer
                 var result = await _searchService.DeleteAsync(applicationId, calendar.Id);
                 if (result == null)
                 {
-                    throw new Exception("Cannot delete index " + calendar .Title);
+                    throw new Exception("Cannot delete index " + calendar.Title);
                 }
             }
             catch (Exception ex)
@@ -104,22 +104,22 @@ public class CalendarMngIndexer : ICalendarEventMngIndexer, ISearchIndexer
         }
     }
 
-    public async Task IndexCalendarEvents(Guid applicationId, List<CalendarEvent> calendarEvent, int currentPage)
+    public async Task IndexCalendarEvents(Guid applicationId, List<CalendarEvent> calendarEvents, int currentPage)
     {
         _logger.LogInformation($"-- Indexing CalendarEvent page {currentPage}");
 
-        await IndexCalendarEvents(applicationId, calendarEvent);
+        await IndexCalendarEvents(applicationId, calendarEvents);
 
         _logger.LogInformation($"-- Finish indexing CalendarEvent page {currentPage}");
     }
 
-    public async Task IndexCalendarEvents(Guid applicationId, IEnumerable<CalendarEvent> calendarEvent)
+    public async Task IndexCalendarEvents(Guid applicationId, IEnumerable<CalendarEvent> calendarEvents)
     {
         try
         {
             // The response is discarded, so unlike the single-event path, a null result from a
             // bulk index is never logged.
-            _ = await _searchService.IndexAsync(applicationId, calendarEvent);
+            _ = await _searchService.IndexAsync(applicationId, calendarEvents);
         }
         catch (Exception ex)
         {

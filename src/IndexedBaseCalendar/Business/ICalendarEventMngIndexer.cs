@@ -8,13 +8,13 @@ namespace GALREVAN.IndexedBaseCalendar.Business;
 /// </summary>
 public interface ICalendarEventMngIndexer: ISearchIndexer
 {
-    public Task IndexCalendarEvent(Guid applicationId, CalendarEvent resPartner);
+    public Task IndexCalendarEvent(Guid applicationId, CalendarEvent calendarEvent);
     public Task IndexCalendarEvents(Guid applicationId);
     /// <summary>
     /// currentPage lets a caller index one page of a larger batch at a time.
     /// </summary>
-    public Task IndexCalendarEvents(Guid applicationId, List<CalendarEvent> calendarEvent, int currentPage);
-    public Task IndexCalendarEvents(Guid applicationId, IEnumerable<CalendarEvent> calendarEvent);
-    public Task DeleteIndexedCalendarEvent(Guid applicationId, CalendarEvent resPartner);
-    public Task DeleteIndexedCalendarEvent(Guid applicationId, IEnumerable<CalendarEvent> resPartner);
+    public Task IndexCalendarEvents(Guid applicationId, List<CalendarEvent> calendarEvents, int currentPage);
+    public Task IndexCalendarEvents(Guid applicationId, IEnumerable<CalendarEvent> calendarEvents);
+    public Task DeleteIndexedCalendarEvent(Guid applicationId, CalendarEvent calendarEvent);
+    public Task DeleteIndexedCalendarEvent(Guid applicationId, IEnumerable<CalendarEvent> calendarEvents);
 }
