@@ -66,8 +66,7 @@ namespace GALREVAN.IndexedBaseCalendar.Business
             var searchDocuments = await GetAllSearchDocumentAsync(applicationId, queryModel, setting);
 
             //Convert to schedule event
-            var res = new GALREVAN.Framework.Common.Pagination<CalendarEvent>((await ConvertSearchDocumentsToCalendarEventEntities(applicationId, searchDocuments.Content)), searchDocuments.TotalRecords, searchDocuments.CurrentPage, searchDocuments.PageSize);
-            return res;
+            return new GALREVAN.Framework.Common.Pagination<CalendarEvent>(await ConvertSearchDocumentsToCalendarEventEntities(applicationId, searchDocuments.Content), searchDocuments.TotalRecords, searchDocuments.CurrentPage, searchDocuments.PageSize);
         }
 
         /// <summary>
@@ -85,8 +84,7 @@ namespace GALREVAN.IndexedBaseCalendar.Business
             };
             // Paging and sorting take their values from queryModel. ListAllAsync therefore also
             // returns only the requested page of matches, not every match.
-            var res = await client.GetPagedAsync<SearchDocumentResponseModel>(request, queryModel);
-            return res;
+            return await client.GetPagedAsync<SearchDocumentResponseModel>(request, queryModel);
         }
 
         /// <summary>
@@ -207,11 +205,10 @@ namespace GALREVAN.IndexedBaseCalendar.Business
                 });
                 // Should clauses alone inside a bool query require at least one of them to match.
                 // That is what gives the either-start-or-end behaviour.
-                nest.QueryBase shoulds = new nest.BoolQuery
+                filter &= new nest.BoolQuery
                 {
-                    Should = (System.Collections.Generic.IEnumerable<nest.QueryContainer>)should
+                    Should = should
                 };
-                filter &= shoulds;
             }
             // The upper bound mirrors the lower one and matches when either the start or the end
             // is on or before EndTime. When both bounds are set, the two bool clauses are AND-ed
@@ -231,11 +228,10 @@ namespace GALREVAN.IndexedBaseCalendar.Business
                     LessThanOrEqualTo = queryModel.EndTime.Value
 
                 });
-                nest.QueryBase shoulds = new nest.BoolQuery
+                filter &= new nest.BoolQuery
                 {
-                    Should = (System.Collections.Generic.IEnumerable<nest.QueryContainer>)should
+                    Should = should
                 };
-                filter &= shoulds;
             }
 
             // Title, Location and Attendees use match queries, which are analysed full-text
